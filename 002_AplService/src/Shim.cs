@@ -1,8 +1,9 @@
+using Bridge.Dyalog;
 using System.Reflection;
 
 namespace AplService
 {
-    public class Shim
+    public partial class Shim
     {
         /// <summary>
         /// Being static, one bridge is shared by every Shim, and it is built before the static
