@@ -44,7 +44,7 @@ namespace AplService
 
         public string OnCustomCommand(int value)
         {
-            return (string)ToDyalog.Call("OnCustomCommand", null, state, (value), typeof(string));
+            return (string)ToDyalog.Call("OnCustomCommand", null, state, value, typeof(string));
         }
 
         public string OnPause()
@@ -70,7 +70,7 @@ namespace AplService
         public string OnStart(string[] args)
         {
             // The whole argument array is passed as a single value.
-            return (string)ToDyalog.Call("OnStart", null, state, (args), typeof(string));
+            return (string)ToDyalog.Call("OnStart", null, state, args, typeof(string));
         }
 
         public string OnStop()
